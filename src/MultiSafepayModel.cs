@@ -130,8 +130,8 @@ public class MultiSafepayModel
         strXml += "  </merchant>\n";
         strXml += "  <customer>\n";
         strXml += "    <locale>" + XmlEscape(Customer.Locale) + "</locale>\n";
-        strXml += "    <ipaddress>" + XmlEscape(Customer.IpAddress) + "</ipaddress>\n";
-        strXml += "    <forwardedip>" + XmlEscape(Customer.ForwardedIp) + "</forwardedip>\n";
+        strXml += "    <ipaddress>" + XmlEscape(ipAddress) + "</ipaddress>\n";
+        strXml += "    <forwardedip>" + XmlEscape(forwardedIP) + "</forwardedip>\n";
         strXml += "    <firstname>" + XmlEscape(Customer.Firstname) + "</firstname>\n";
         strXml += "    <lastname>" + XmlEscape(Customer.Lastname) + "</lastname>\n";
         strXml += "    <address1>" + XmlEscape(Customer.Address1) + "</address1>\n";

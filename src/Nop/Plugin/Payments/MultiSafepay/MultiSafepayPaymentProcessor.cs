@@ -101,7 +101,6 @@ namespace Nop.Plugin.Payments.MultiSafepay
             var order = postProcessPaymentRequest.Order;
 
             var msp = new MultiSafepayModel();
-            msp.Customer.IpAddress = "203.0.113.34";
             msp.Customer.Email = _customerService.GetCustomerById(order.CustomerId).Email;
             msp.Transaction.ID = order.Id.ToString();
             msp.Transaction.Currency = order.CustomerCurrencyCode;
@@ -132,11 +131,9 @@ namespace Nop.Plugin.Payments.MultiSafepay
 
             try
             {                
-                // Both arguments are passed, but the request XML is built from the Customer fields
-                // and not from these parameters.
                 var response = msp.StartTransaction(
                     _httpContextAccessor.HttpContext.Connection.RemoteIpAddress.ToString(),
-                    _httpContextAccessor.HttpContext.Request.Headers["HTTP_X_FORWARDED_FOR"]
+                    _httpContextAccessor.HttpContext.Request.Headers["X-Forwarded-For"]
                 );
 
                 // An empty URL means nothing is redirected and the customer stays on the current
