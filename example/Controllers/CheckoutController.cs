@@ -36,7 +36,7 @@ public class CheckoutController : Controller
         _customerService.InsertCustomer(customer);
         var product = new Product { Name = productName };
         _productService.InsertProduct(product);
-        var order = new Order { CustomerId = customer.Id, OrderTotal = orderTotal, CustomerCurrencyCode = currency };
+        var order = new Order { CustomerId = customer.Id, OrderTotal = orderTotal, CustomerCurrencyCode = currency, CurrencyRate = 1 };
         _orderService.InsertOrder(order);
         _orderService.InsertOrderItem(new OrderItem { OrderId = order.Id, ProductId = product.Id, Quantity = quantity });
 

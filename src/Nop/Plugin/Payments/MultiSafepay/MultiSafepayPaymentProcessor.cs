@@ -104,9 +104,9 @@ namespace Nop.Plugin.Payments.MultiSafepay
             msp.Customer.Email = _customerService.GetCustomerById(order.CustomerId).Email;
             msp.Transaction.ID = order.Id.ToString();
             msp.Transaction.Currency = order.CustomerCurrencyCode;
-            // Converts to minor units and truncates; for example 12.345 becomes 1234, and 19.99
-            // becomes 1999.
-            msp.Transaction.Amount = ((int)(order.OrderTotal * 100)).ToString();
+            // Converts the total to the customer's currency, then to minor units, and truncates; for
+            // example 12.345 becomes 1234, and 19.99 becomes 1999.
+            msp.Transaction.Amount = ((int)(order.OrderTotal * order.CurrencyRate * 100)).ToString();
 
             var orderItems = _orderService.GetOrderItems(order.Id);
             var description = "";
