@@ -184,7 +184,7 @@ public class MultiSafepayModel
         stOut.Write(strXml);
         stOut.Close();
 
-        using StreamReader stIn = new StreamReader(((HttpWebResponse)myHttpWebRequest.GetResponse()).GetResponseStream());
+        using StreamReader stIn = new StreamReader(myHttpWebRequest.GetResponse().GetResponseStream());
         var body = stIn.ReadToEnd();
 
         XmlDocument xdoc = new XmlDocument();
@@ -242,7 +242,7 @@ public class MultiSafepayModel
         stOut.Write(strXml);
         stOut.Close();
 
-        using StreamReader stIn = new StreamReader(((HttpWebResponse)myHttpWebRequest.GetResponse()).GetResponseStream());
+        using StreamReader stIn = new StreamReader(myHttpWebRequest.GetResponse().GetResponseStream());
         var body = stIn.ReadToEnd();
 
         XmlDocument xdoc = new XmlDocument();

@@ -94,11 +94,9 @@ namespace Nop.Plugin.Payments.MultiSafepay.Services
             {
                 var request = new HttpRequestMessage(httpMethod, requestUri);
 
-                var headers = request.Headers;
-
                 // A null token still sends a Bearer header with no value, and the server then
                 // rejects the request.
-                headers.Authorization = new AuthenticationHeaderValue("Bearer", await GetTokenAsync());
+                request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", await GetTokenAsync());
 
                 // Set content when applicable
                 if (content != null)
@@ -156,8 +154,7 @@ namespace Nop.Plugin.Payments.MultiSafepay.Services
             try
             {
                 var request = new HttpRequestMessage(httpMethod, requestUri);
-                var headers = request.Headers;
-                headers.Authorization = new AuthenticationHeaderValue("Bearer", await GetTokenAsync());
+                request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", await GetTokenAsync());
 
                 // Set content when applicable
                 if (content != null)
